@@ -1,0 +1,4 @@
+namespace Launcher
+{
+	internal enum Platform { Windows, OSX }
+}
