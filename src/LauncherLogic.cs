@@ -223,8 +223,8 @@ namespace Launcher
 		public void ChangeInstallationDirectory(string newDirectory) {
 			InstallationDirectoryPath = newDirectory;
 
-			// Always on Windows for now
-			m_launchPath = InstallationDirectoryPath + "/Game/SkyKnights.exe";
+			// Windows starts the game's exe, OSX its app bundle
+			m_launchPath = InstallationDirectoryPath + (m_platform == Platform.OSX ? "SkyKnights.app/Contents/MacOS/SkyKnights" : "/Game/SkyKnights.exe");
 
 		}
 
@@ -289,11 +289,11 @@ namespace Launcher
 			}
 		}
 		
-		private Task DownloadPackage() {
+		private async Task DownloadPackage() {
 			using (WebClient webClient = new WebClient()) {
 				webClient.DownloadProgressChanged += ProgressChanged;
 				
-				return webClient.DownloadFileTaskAsync(new Uri(m_packageUrl), InstallationDirectoryPath + "SkyKnights.zip");
+				await webClient.DownloadFileTaskAsync(new Uri(m_packageUrl), InstallationDirectoryPath + "SkyKnights.zip");
 				
 			}
 		}
@@ -390,11 +390,10 @@ namespace Launcher
 		/// <param name="outputDirectory">Output directory.</param>
 		private void ExtractFileToDirectory(string zipFileName, string outputDirectory)
 		{
-			Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipFileName);
-			
-			System.IO.Directory.CreateDirectory(outputDirectory);
-			zip.ExtractAll(outputDirectory, ExtractExistingFileAction.OverwriteSilently);
-			zip.Dispose();
+			using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipFileName)) {
+				System.IO.Directory.CreateDirectory(outputDirectory);
+				zip.ExtractAll(outputDirectory, ExtractExistingFileAction.OverwriteSilently);
+			}
 		}
 		
 		private async Task DeletePackageAndUpdateVersion() {

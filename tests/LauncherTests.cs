@@ -126,7 +126,7 @@ namespace Launcher.Tests
 			m_gui.Progress = 0;
 			await m_logic.updateBtn_Click(null, EventArgs.Empty);
 			Assert.Equal(100, m_gui.Progress);
-			Assert.True(File.Exists(m_installation + "Game/SkyKnights.exe"));
+			Assert.True(File.Exists(m_installation + "SkyKnights.app/Contents/MacOS/SkyKnights"));
 			Assert.False(File.Exists(m_installation + "Game/old.txt"));
 			Assert.False(File.Exists(m_installation + "SkyKnights.zip"));
 			Assert.False(File.Exists(m_installation + "Manifest.txt"));
@@ -144,7 +144,8 @@ namespace Launcher.Tests
 			Assert.Equal("1.0.0", File.ReadAllText(m_installation + "localversion"));
 
 			m_logic.playBtn_Click(null, EventArgs.Empty);
-			string started = m_installation + "Game/started.txt";
+			// On Unix the platform logic is OSX's: Play starts the app bundle of the installation folder
+			string started = m_installation + "SkyKnights.app/Contents/MacOS/started.txt";
 			for (int i = 0; i < 100 && !File.Exists(started); i++) {
 				Thread.Sleep(100);
 			}
