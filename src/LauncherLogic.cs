@@ -76,7 +76,7 @@ namespace Launcher
 			int p = (int) Environment.OSVersion.Platform;
 			
 			// OSX is run as Unix
-			if ((p == 4) || (p == 128))
+			if ((p == (int) PlatformID.Unix) || (p == 128))
 			{ // Unix or Mac
 				System.Console.WriteLine ("Running on Unix/Mac");
 
