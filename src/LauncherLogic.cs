@@ -230,19 +230,19 @@ namespace Launcher
 
 		private async Task HandleLauncherOutdated() {
 			// Launcher outdated
-			string version = "Launcher update required. Your launcher version: " + LauncherVersion + ". Please download version " + m_launcherVersionInManifest + " from www.game-studio.example";
+			string message = "Launcher update required. Your launcher version: " + LauncherVersion + ". Please download version " + m_launcherVersionInManifest + " from www.game-studio.example";
 			
 			if ( m_launcherVersionInManifest == "MANIFEST-ERROR" ) {
-				version = "There was a problem parsing the version manifest file. Try downloading a new version of the launcher from www.game-studio.example";
+				message = "There was a problem parsing the version manifest file. Try downloading a new version of the launcher from www.game-studio.example";
 			}
 			
-			await m_gui.InvokeHandleLauncherOutdated(version);
+			await m_gui.InvokeHandleLauncherOutdated(message);
 			
 		}
 		
 		private async Task HandleClientOutdated() {
-			string installedVersion = "Client update required. Click the update button! Your version: " + GameVersion + ". Latest version available is: " + m_clientVersionInManifest;
-			await m_gui.InvokeHandleClientOutdated(installedVersion);
+			string message = "Client update required. Click the update button! Your version: " + GameVersion + ". Latest version available is: " + m_clientVersionInManifest;
+			await m_gui.InvokeHandleClientOutdated(message);
 		}
 		
 		private async Task HandleClientUpToDate() {
