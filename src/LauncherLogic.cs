@@ -328,9 +328,7 @@ namespace Launcher
 		
 		private void ProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
 			// Update download bar
-			int percent = e.ProgressPercentage;
-			
-			m_gui.InvokeProgressBarChange(percent);
+			m_gui.InvokeProgressBarChange(e.ProgressPercentage);
 			
 		}
 
